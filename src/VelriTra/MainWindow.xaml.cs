@@ -896,8 +896,8 @@ namespace VelriTra
         }
 
         /// <summary>
-        /// Only the listed keys are marked handled on key down; every other key passes through
-        /// unhandled. The actions themselves happen on key up.
+        /// Only the listed keys are marked handled on key down; every other key closes the window.
+        /// The actions themselves happen on key up.
         /// </summary>
         private void ScreenSaver_KeyDown(object sender, KeyEventArgs e)
         {
@@ -918,6 +918,9 @@ namespace VelriTra
                 case Key.Subtract:
                 case Key.OemMinus:
                     e.Handled = true;//don't pass to event to Closing event
+                    break;
+                default:
+                    Close();
                     break;
             }
         }

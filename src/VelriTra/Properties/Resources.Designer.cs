@@ -38,5 +38,29 @@ namespace VelriTra.Properties
                 resourceCulture = value;
             }
         }
+
+        internal static string initialising
+        {
+            get
+            {
+                return ResourceManager.GetString("initialising", resourceCulture);
+            }
+        }
+
+        internal static string local_images_none_found
+        {
+            get
+            {
+                return ResourceManager.GetString("local_images_none_found", resourceCulture);
+            }
+        }
+
+        internal static string instance_information_not_available
+        {
+            get
+            {
+                return ResourceManager.GetString("instance_information_not_available", resourceCulture);
+            }
+        }
     }
 }

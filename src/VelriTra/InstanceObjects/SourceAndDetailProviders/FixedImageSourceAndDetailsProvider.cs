@@ -72,7 +72,7 @@ namespace VelriTra.InstanceObjects.SourceAndDetailProviders
                                         foreach (var url in parseData.urls)
                                         {
                                             parts.Add(new ImagePart(new Uri(url), colCounter, rowCounter));
-                                            if (colCounter == parseData.cols)
+                                            if (colCounter == parseData.cols - 1)
                                             {
                                                 colCounter = 0;
                                                 rowCounter++;
