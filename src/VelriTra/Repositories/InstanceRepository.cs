@@ -33,8 +33,6 @@ namespace VelriTra.Repositories
 
         public void initializeInstanceRepository()
         {
-            _instances.Clear();
-            _currentIndex = -1;
             try
             {
                 if (Properties.Settings.Default.instanceRepositoryMode == 2)
@@ -52,10 +50,10 @@ namespace VelriTra.Repositories
         private void loadLocalImages()
         {
             var directories = Properties.Settings.Default.localImageDirectories.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var file in directories.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d).OrderBy(f => f)))
+            var files = directories.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d).OrderBy(f => f))
+                .Where(f => _imageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()));
+            foreach (var file in files)
             {
-                if (!_imageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()))
-                    continue;
                 _instances.Add(new PelravexInstance()
                 {
                     ID = _instances.Count + 1,
