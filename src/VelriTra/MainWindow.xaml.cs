@@ -463,7 +463,8 @@ namespace VelriTra
             _totalPanoramaImageWidth = Math.Floor(_displayedEntry.PreparationResult.ImageSourcesAndDetails.First().PreparedImage.ActualWidth * _displayedEntry.PreparationResult.ColumnsCount);
 
             //Cloning the column elements and inserting the new column in between when column count is very low - introducing a cloning column will no affect the visual look
-            if (!_panoramaIsBouncing && (_totalPanoramaImageWidth - _displayedEntry.PreparationResult.ImageSourcesAndDetails.First().PreparedImage.ActualWidth < (int)SystemParameters.VirtualScreenWidth))
+            if (!_panoramaIsBouncing && (_totalPanoramaImageWidth - _displayedEntry.PreparationResult.ImageSourcesAndDetails.First().PreparedImage.ActualWidth < (int)SystemParameters.VirtualScreenWidth)
+                && _totalPanoramaImageWidth - 300 >= (int)SystemParameters.VirtualScreenWidth)
             {
                 // Clones go into the columns after the original ones; with 4 original columns a
                 // tile in column 1 gets a clone in column 5, so the row repeats once more before
@@ -700,12 +701,14 @@ namespace VelriTra
             if (_cachedEntry.PreparationResult.State != PanoramaImageReadyStates.State.ImageReady || _cachedEntry.Instance.ID != _instanceRepository.CurrentInstance.ID)
             {
                 _cachedEntry.PreparationResult = new PanoramaImagePreparationResult(PanoramaImageReadyStates.State.Uninitialized);
-                _cachedEntry.Instance = _instanceRepository.CurrentInstance;
+                var instance = _cachedEntry.Instance = _instanceRepository.CurrentInstance;
                 // While this await runs, the entry carries the Uninitialized placeholder set
                 // above, so a loading-screen check in the meantime treats the instance as not
                 // ready and retries.
-                _cachedEntry.PreparationResult = await _instanceRepository.CurrentInstance.ImageSourceAndDetailsProvider.getPanoramaImage();
-                _logger.Info("Instance " + _cachedEntry.Instance.ID + ": " + _cachedEntry.Instance.Name + " caching result: " + _cachedEntry.PreparationResult.State.ToString() + ", " + "Source: " + "_loadingScreenElapseBeforeLoadingImageTimer_Elapsed");
+                var result = await instance.ImageSourceAndDetailsProvider.getPanoramaImage();
+                // A result that comes after the cache has moved on to another instance is dropped.
+                if (_cachedEntry?.Instance.ID == instance.ID) _cachedEntry.PreparationResult = result;
+                _logger.Info("Instance " + instance.ID + ": " + instance.Name + " caching result: " + result.State.ToString() + ", " + "Source: " + "_loadingScreenElapseBeforeLoadingImageTimer_Elapsed");
             }
         }
 
@@ -762,9 +765,11 @@ namespace VelriTra
                 _autoChangeImageDelayedTimer.Enabled = true;
 
                 //try retrieving next instance in case it's _loadingScreenElapseBeforeLoadingImageTimer_Elapsed's turn that didnt get any image and thus screws up moveNext()
-                _cachedEntry.Instance = possibleNext;
-                _cachedEntry.PreparationResult = await _cachedEntry.Instance.ImageSourceAndDetailsProvider.getPanoramaImage();
-                _logger.Info("Instance " + _cachedEntry.Instance.ID + ": " + _cachedEntry.Instance.Name + " caching result: " + _cachedEntry.PreparationResult.State.ToString() + ", " + "Source: " + "_autoChangeImageDelayedTimer_Elapsed");
+                var instance = _cachedEntry.Instance = possibleNext;
+                var result = await instance.ImageSourceAndDetailsProvider.getPanoramaImage();
+                // A result that comes after the cache has moved on to another instance is dropped.
+                if (_cachedEntry?.Instance.ID == instance.ID) _cachedEntry.PreparationResult = result;
+                _logger.Info("Instance " + instance.ID + ": " + instance.Name + " caching result: " + result.State.ToString() + ", " + "Source: " + "_autoChangeImageDelayedTimer_Elapsed");
             }
         }
 
@@ -844,9 +849,16 @@ namespace VelriTra
                     }
                     // Prefetches the next instance while the current one is shown, so that
                     // SwitchToNextImage usually finds it ready when the show time ends.
-                    _cachedEntry.Instance = _instanceRepository.getNext(1);
-                    _cachedEntry.PreparationResult = await _cachedEntry.Instance.ImageSourceAndDetailsProvider.getPanoramaImage();
-                    _logger.Info("Instance " + _cachedEntry.Instance.ID + ": " + _cachedEntry.Instance.Name + " caching result: " + _cachedEntry.PreparationResult.State.ToString() + ", " + "Source: " + "_loadingScreenTimer_Elapsed");
+                    var instance = _cachedEntry.Instance = _instanceRepository.getNext(1);
+                    var result = await instance.ImageSourceAndDetailsProvider.getPanoramaImage();
+                    // A result that comes after the cache has moved on to another instance is dropped.
+                    if (_cachedEntry?.Instance.ID == instance.ID) _cachedEntry.PreparationResult = result;
+                    _logger.Info("Instance " + instance.ID + ": " + instance.Name + " caching result: " + result.State.ToString() + ", " + "Source: " + "_loadingScreenTimer_Elapsed");
+                }
+                else
+                {
+                    // A panorama that could not be laid out is skipped like one that never loaded.
+                    animateNextImage(1);
                 }
             }
             else if (_retries < _maxRetries)
@@ -992,6 +1004,7 @@ namespace VelriTra
         private void showKeyInfoAndMessageCenter()
         {
             KeyInfoVisible = Visibility.Visible;
+            _keyInfoTimer.Enabled = false; // enabling a running timer alone would not restart it
             _keyInfoTimer.Enabled = true; //reinitialize timer which cause keyinfo to hide again
         }
 

@@ -118,16 +118,12 @@ namespace VelriTra
 
         private void Screensaver_Load(object sender, EventArgs e)
         {
-            // Builds one rectangle over all screens. Top and left take the smallest values seen,
-            // starting from 0; height takes the tallest screen; widths are added up. Two 1920x1080
-            // screens side by side give 0, 0, 3840x1080.
+            // Builds one rectangle over all screens, starting from 0, 0. Two 1920x1080 screens
+            // side by side give 0, 0, 3840x1080; one above the other, 0, 0, 1920x2160.
             Rectangle totalRectangle = new Rectangle();
             foreach (Screen screen in Screen.AllScreens)
             {
-                totalRectangle.Y = screen.Bounds.Top < totalRectangle.Y ? screen.Bounds.Top : totalRectangle.Y;
-                totalRectangle.X = screen.Bounds.Left < totalRectangle.X ? screen.Bounds.Left : totalRectangle.X;
-                totalRectangle.Height = screen.Bounds.Height > totalRectangle.Height ? screen.Bounds.Height : totalRectangle.Height;
-                totalRectangle.Width += screen.Bounds.Width;
+                totalRectangle = Rectangle.Union(totalRectangle, screen.Bounds);
             }
             this.Bounds = totalRectangle;
             this.TopMost = App.Current.DebugMode ? false : true;

@@ -48,6 +48,9 @@ namespace VelriTra.Tests
 
                 var tick = typeof(Screensaver).GetMethod("InstanceTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
                 Assert.NotEqual(IntPtr.Zero, screensaver.Handle);
+                // tests/run.sh gives the display two monitors, so the form must cover both, no more.
+                typeof(Screensaver).GetMethod("Screensaver_Load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screensaver, new object[] { null, EventArgs.Empty });
+                Assert.Equal(SystemInformation.VirtualScreen, screensaver.Bounds);
                 for (int i = 1; i <= 3; i++)
                 {
                     tick.Invoke(screensaver, new object[] { null, EventArgs.Empty });

@@ -36,6 +36,7 @@ namespace VelriTra.GUI
         /// null means no dialog is open.
         /// </summary>
         private WaitWindow _waitWindow = null;
+        private bool _waitWindowClosed = false;
         private MainSettings _settings = null;
         /// <summary>
         /// True while selectAllCheckBox_Checked sets every item, so the per-item handler does not
@@ -211,6 +212,7 @@ namespace VelriTra.GUI
                     if (_waitWindow == null)
                         this.Dispatcher.Invoke(new Action(() =>
                         {
+                            if (_waitWindowClosed) return;
                             _waitWindow = new WaitWindow()
                             {
                                 Message = "Loading available locations..."
@@ -221,16 +223,16 @@ namespace VelriTra.GUI
         }
         /// <summary>
         /// The close also runs on the UI thread, and it ends the ShowDialog call started in
-        /// ShowWaitWindow.
+        /// ShowWaitWindow; when it comes first, the wait dialog is not shown at all.
         /// </summary>
         private void CloseWaitWindow()
         {
-            if (_waitWindow != null)
-                this.Dispatcher.Invoke(new Action(() =>
-                {
-                    _waitWindow.Close();
-                    _waitWindow = null;
-                }));
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                _waitWindowClosed = true;
+                _waitWindow?.Close();
+                _waitWindow = null;
+            }));
         }
 
         private void Window_Closed(object sender, EventArgs e)
