@@ -32,7 +32,7 @@ namespace VelriTra.Settings
 
         public SourceSettings Source { get; set; }
 
-        public CustomziationSettings Customization { get; set; }
+        public CustomizationSettings Customization { get; set; }
 
         public string InstallPath { get; set; }
 
@@ -55,7 +55,7 @@ namespace VelriTra.Settings
             Display = new DisplaySettings();
             Locale = new LocaleSettings();
             Source = new SourceSettings();
-            Customization = new CustomziationSettings();
+            Customization = new CustomizationSettings();
         }
 
         static string regKey = @"SOFTWARE\VelriTra";

@@ -7,7 +7,7 @@ using System;
 namespace VelriTra.Settings.Data
 {
     [Serializable]
-    public class CustomziationSettings
+    public class CustomizationSettings
     {
         public string AppName { get; set; }
         public string Owner { get; set; }
