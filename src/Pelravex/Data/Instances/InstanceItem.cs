@@ -46,7 +46,7 @@ namespace Pelravex.Data.Instances
     /// <summary>
     /// The item as InstanceList.Load creates it from the downloaded list.
     /// </summary>
-    public class InstanceItem2 : InstanceItem
+    public class DownloadedInstanceItem : InstanceItem
     {
     }
 }

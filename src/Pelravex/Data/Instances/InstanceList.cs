@@ -37,7 +37,7 @@ namespace Pelravex.Data.Instances
             dynamic dyn = JsonConvert.DeserializeObject(instancesJ);
             foreach(var instance in dyn.instances){
                 ResourceList resources = new ResourceList(instance.resources);
-                list._instances.Add(new InstanceItem2()
+                list._instances.Add(new DownloadedInstanceItem()
                 {
                     Id = instance.id,
                     Resources = resources,
