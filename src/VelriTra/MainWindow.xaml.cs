@@ -474,7 +474,7 @@ namespace VelriTra
                 foreach (var item in _displayedEntry.PreparationResult.ImageSourcesAndDetails)
                 {
                     var clonedItem = new ImagePart(null, item.Column + _displayedEntry.PreparationResult.ColumnsCount, item.Row);
-                    clonedItem.PreparedImage = new System.Windows.Controls.Image() { Source = (BitmapImage)item.BitmapImage.Clone() };
+                    clonedItem.PreparedImage = new System.Windows.Controls.Image() { Source = item.BitmapImage.Clone() };
                     clonedList.Add(clonedItem);
                     clonedItem.PreparedImage.Height = SystemParameters.PrimaryScreenHeight;
                     clonedItem.PreparedImage.SnapsToDevicePixels = true;
@@ -564,7 +564,7 @@ namespace VelriTra
                             // screen's left side.
                             if (_rotationDirection && leftValue >= 0)
                             {
-                                _rotationDirection = _rotationDirection == true ? false : true;
+                                _rotationDirection = !_rotationDirection;
                             }
 
                             // Moving left, the turn happens when the right end of the panorama,
@@ -572,7 +572,7 @@ namespace VelriTra
                             // the virtual screen.
                             if (!_rotationDirection && leftValue <= (int)SystemParameters.VirtualScreenWidth - _totalPanoramaImageWidth)
                             {
-                                _rotationDirection = _rotationDirection == true ? false : true;
+                                _rotationDirection = !_rotationDirection;
                             }
                         }
                     }
@@ -819,7 +819,7 @@ namespace VelriTra
             }
             catch(Exception e)
             {
-                _logger.Log(LogLevel.Error, "Error filling panel with image parts: " + e.Message.ToString());
+                _logger.Log(LogLevel.Error, "Error filling panel with image parts: " + e.Message);
             }
             
             return displayResult;

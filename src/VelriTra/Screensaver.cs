@@ -126,7 +126,7 @@ namespace VelriTra
                 totalRectangle = Rectangle.Union(totalRectangle, screen.Bounds);
             }
             this.Bounds = totalRectangle;
-            this.TopMost = App.Current.DebugMode ? false : true;
+            this.TopMost = !App.Current.DebugMode;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)

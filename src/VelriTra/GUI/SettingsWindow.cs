@@ -103,7 +103,7 @@ namespace VelriTra.GUI
                 }
                 // A non-empty OverrideInstanceListName takes precedence over the list name stored
                 // in settings.
-                var instancesSource = global::Pelravex.Data.Instances.InstanceList.Load(String.IsNullOrEmpty(OverrideInstanceListName) ? _settings.Source.InstanceListName : OverrideInstanceListName);
+                var instancesSource = InstanceList.Load(String.IsNullOrEmpty(OverrideInstanceListName) ? _settings.Source.InstanceListName : OverrideInstanceListName);
 
                 this.Dispatcher.Invoke(new Action(() =>
                     {

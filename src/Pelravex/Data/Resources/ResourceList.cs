@@ -47,7 +47,7 @@ namespace Pelravex.Data.Resources
             ResourceItem itemMatchingAll = null;
             ResourceItem itemMatchingName = null;
             ResourceItem itemMatchingNameOnly = null;
-            var shortCultureCode = (String)null;
+            string shortCultureCode = null;
             // cultureCode must have at least two characters, or Substring throws
             // ArgumentOutOfRangeException.
             if (cultureCode != null) shortCultureCode = cultureCode.Substring(0, 2);

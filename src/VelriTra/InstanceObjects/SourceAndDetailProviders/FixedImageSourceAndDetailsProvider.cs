@@ -44,10 +44,9 @@ namespace VelriTra.InstanceObjects.SourceAndDetailProviders
                 try
                 {
                     var bestShotInfo = await wc.DownloadStringTaskAsync(new Uri(sourceUri));
-                    JObject? jsonBestShotInfo = new JObject();
                     try
                     {
-                        var pbsc = Newtonsoft.Json.JsonConvert.DeserializeObject <PelravexBestShotsCollection>(JObject.Parse(bestShotInfo).ToString());
+                        var pbsc = JsonConvert.DeserializeObject<PelravexBestShotsCollection>(JObject.Parse(bestShotInfo).ToString());
                         if (pbsc.images != null && pbsc.images.Count > 0)
                         {
                             var currentImg = pbsc.images.First();
