@@ -33,21 +33,21 @@ namespace VelriTra.InstanceObjects.SourceAndDetailProviders
 
         public async Task<PanoramaImagePreparationResult> getPanoramaImage()
         {
-            PanoramaImagePreparationResult imageSourceUris;
+            PanoramaImagePreparationResult preparationResult;
             try
             {
-                imageSourceUris = await getImageParts();
+                preparationResult = await getImageParts();
             }
             catch
             {
                 return new PanoramaImagePreparationResult(State.Error);
             }
-            if (imageSourceUris.ImageSourcesAndDetails != null)
+            if (preparationResult.ImageSourcesAndDetails != null)
             {
                 try
                 {
-                    imageSourceUris.ImageSourcesAndDetails = await loadImageParts(imageSourceUris.ImageSourcesAndDetails, _getPanoramaImageCT.Token);
-                    return imageSourceUris;
+                    preparationResult.ImageSourcesAndDetails = await loadImageParts(preparationResult.ImageSourcesAndDetails, _getPanoramaImageCT.Token);
+                    return preparationResult;
                 }
                 catch (OperationCanceledException oc)
                 {

@@ -120,15 +120,15 @@ namespace VelriTra.InstanceObjects.SourceAndDetailProviders
         }
         protected override async Task<List<ImagePart>> loadImageParts(List<ImagePart> partList, CancellationToken ct)
         {
-            var reData = await Task.WhenAll(partList.Select(part => getImagePart(part, ct)));
-            return reData.ToList();
+            var loadedParts = await Task.WhenAll(partList.Select(part => getImagePart(part, ct)));
+            return loadedParts.ToList();
         }
         protected async Task<ImagePart> getImagePart(ImagePart part, CancellationToken ct)
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                var imageDataAsStream = await httpClient.GetAsync(part.Source, ct);
-                var imgBytes = await imageDataAsStream.Content.ReadAsByteArrayAsync();
+                var response = await httpClient.GetAsync(part.Source, ct);
+                var imgBytes = await response.Content.ReadAsByteArrayAsync();
                 if (imgBytes != null && imgBytes.Length > 0)
                 {
                     try

@@ -66,8 +66,8 @@ namespace VelriTra.InstanceObjects.SourceAndDetailProviders
         }
         protected override async Task<List<ImagePart>> loadImageParts(List<ImagePart> partList, CancellationToken ct)
         {
-            var reData = await Task.WhenAll(partList.Select(part => getImagePart(part, ct)));
-            return reData.ToList();
+            var loadedParts = await Task.WhenAll(partList.Select(part => getImagePart(part, ct)));
+            return loadedParts.ToList();
         }
         protected async Task<ImagePart> getImagePart(ImagePart part, CancellationToken ct)
         {
